@@ -58,12 +58,14 @@ namespace KNmRcgraBD
 
         /// <summary>
         /// Stores the endpoint values before creating the channel, so that a later reconnect can
-        /// rebuild it the same way. Each call replaces the previous channel without closing it.
+        /// rebuild it the same way. Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcgraWCF>(valueA, valueB).Channel;
         }
         #endregion Archivos de WCF
@@ -342,13 +344,13 @@ namespace KNmRcgraBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

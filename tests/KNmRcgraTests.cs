@@ -51,6 +51,8 @@ namespace KNmRcgraBD.Tests
             Assert.Equal(new object[] { "ana" }, dataOut);
             Assert.Equal(1, Login(""));
             Assert.Equal("Usuario no valido", error);
+            DropConnection();
+            Assert.Equal(1, Login("ana"));
         }
 
         [Fact]
