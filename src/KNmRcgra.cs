@@ -39,8 +39,8 @@ namespace KNmRcgraBD
         /// Endpoint values from the last Set_Appserver call. They are reused to rebuild the channel
         /// after a dropped connection.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Rebuilds the channel and replays the last login. It must run before any retry, because a
@@ -49,7 +49,7 @@ namespace KNmRcgraBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -60,13 +60,13 @@ namespace KNmRcgraBD
         /// Stores the endpoint values before creating the channel, so that a later reconnect can
         /// rebuild it the same way. Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcgraWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcgraWCF>(host, port).Channel;
         }
         #endregion Archivos de WCF
 

@@ -7,17 +7,16 @@ using System.ServiceModel.Description;
 namespace KNmRcgraBD.KactusDiscovery
 {
     /// <summary>
-    /// Creates the channel to the application server at net.tcp://valueA:valueB/, where valueA
-    /// is the server's host name and valueB its TCP port.
+    /// Creates the channel to the application server at net.tcp://host:port/.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             KnownTypesSerializer.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
