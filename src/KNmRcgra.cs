@@ -135,7 +135,7 @@ namespace KNmRcgraBD
                 Params = "";
 
             object[] datop;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 datop = (object[])Params;
             else
             {
@@ -330,9 +330,8 @@ namespace KNmRcgraBD
             try
             {
                 g_data_in = p_data_in;
-                object[] datos1 = (object[])p_data_in;
                 object[] datos2;
-                int resul = com.ProgramLogin(datos1, out datos2, out p_txtError);
+                int resul = com.ProgramLogin((object[])p_data_in, out datos2, out p_txtError);
                 p_data_out = datos2;
                 return resul;
             }
@@ -459,9 +458,8 @@ namespace KNmRcgraBD
         {
             try
             {
-                object[] dato = (object[])pArrPrograma;
                 object[] datoOut;
-                com.BuscarPathProgramaArreglo(dato, pStParams, pStTipUsua, pStCodUsua, out datoOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out datoOut);
                 pDataOUT = datoOut;
             }
             catch (FaultException ex)
@@ -487,9 +485,7 @@ namespace KNmRcgraBD
         {
             try
             {
-                object[] dato = (object[])pDataIN;
-                int resul = com.GenerarRMT(dato);
-                return resul;
+                return com.GenerarRMT((object[])pDataIN);
             }
              catch (FaultException ex)
             {
@@ -514,8 +510,7 @@ namespace KNmRcgraBD
         {
             try
             {
-                object[] dato = (object[])pDataIN;
-                com.AsignaEmpresa(dato);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -536,16 +531,14 @@ namespace KNmRcgraBD
         }
 
         /// <summary>
-        /// Retries once after re-login. The input array is cast again, which gives the same array
-        /// as the first attempt.
+        /// Retries once after re-login.
         /// </summary>
         public Int32 EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             try
             {
-                object[] dato = (object[]) pDataIN;
                 object[] dato2;
-                int resul = com.EjecutarSQL(dato, out dato2, out pStError);
+                int resul = com.EjecutarSQL((object[])pDataIN, out dato2, out pStError);
                 pDataOUT = dato2;
                 return resul;
             }
@@ -557,18 +550,16 @@ namespace KNmRcgraBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] datop = (object[])pDataIN;
                 object[] datoop;
-                int resul = com.EjecutarSQL(datop, out datoop, out pStError);
+                int resul = com.EjecutarSQL((object[])pDataIN, out datoop, out pStError);
                 pDataOUT = datoop;
                 return resul;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] datop = (object[])pDataIN;
                 object[] datoop;
-                int resul = com.EjecutarSQL(datop, out datoop, out pStError);
+                int resul = com.EjecutarSQL((object[])pDataIN, out datoop, out pStError);
                 pDataOUT = datoop;
                 return resul;
             }
